@@ -478,7 +478,7 @@ namespace dorredex
             }
             catch (Exception ex)
             {
-                MsgBox.Show(ex.Message);
+                MU.ShowOK_top(ex.Message);
             }
         }
         #endregion
@@ -617,7 +617,7 @@ namespace dorredex
                 GLog.WLog("退款时：" + e1.Message);
                 if (!issale)
                 {
-                    MsgBox.Show(e1.Message);
+                    MU.ShowOK_top(e1.Message);
                 }
                 else
                 {
@@ -637,7 +637,10 @@ namespace dorredex
         private void FrmPayBarCode_FormClosing(object sender, FormClosingEventArgs e)
         {
             GLog.WLog("FormClosing");
-            EnvExit();
+            if (e.CloseReason != CloseReason.ApplicationExitCall)
+            {
+                EnvExit();
+            }
         }
         #region 查询状态
         /// <summary>
@@ -856,7 +859,7 @@ namespace dorredex
             payinfo.app_name = GParam.AppName;
             payinfo.bar_code = txtBarCode.Text;
             payinfo.order_title = "条码支付-" + GParam.Cus_Name;
-            payinfo.pay_amt = Math.Abs(_returnMoney);
+            payinfo.pay_amt = Math.Abs(SIString.TryDec(txtAmount.Text.Trim()));
             payinfo.partner = GParam.UserPID;
             payinfo.md5key = GParam.MD5Key;
             payinfo.softdog_id = GParam.LockNo;//硬件加密用
@@ -931,6 +934,44 @@ namespace dorredex
         {
             components = new System.ComponentModel.Container();
         }
+    }
+
+    /// <summary>
+    /// 支付、退款应答
+    /// </summary>
+    public class ReturnPayInfo
+    {
+        /// <summary>
+        /// 请求是否成功 T/F
+        /// </summary>
+        public string is_success { get; set; }
+
+        /// <summary>
+        /// 业务结果码
+        /// </summary>
+        public string result_code { get; set; }
+
+        /// <summary>
+        /// 业务失败原因
+        /// </summary>
+        public string detail_error_des { get; set; }
+
+        /// <summary>
+        /// 请求失败原因
+        /// </summary>
+        public string error { get; set; }
+    }
+
+    /// <summary>
+    /// 查询应答
+    /// </summary>
+    public class ReturnQueryInfo : ReturnPayInfo
+    {
+        public string trade_status { get; set; }
+
+        public string trade_no { get; set; }
+
+        public string out_trade_no { get; set; }
     }
 
     public class ReturnCancelInfo : ReturnPayInfo

@@ -97,7 +97,7 @@ namespace dorredex {
 			} catch (Exception ex) {
 				timer1.Enabled = false;
 				lblLoading.Text = "检测到网络异常，请稍等...";
-				DialogResult dr1 = MsgBox.ShowYesNo("检测到网络异常或者交易异常，是否重试？" + ex.Message);
+				DialogResult dr1 = MU.ShowYNtop("检测到网络异常或者交易异常，是否重试？" + ex.Message);
 				if (dr1 == DialogResult.No) {
 					timer1.Enabled = false;
 					Close();
