@@ -36,6 +36,7 @@ namespace PayServer
         static RSA _rsa = RSA.Create();
         static Dictionary<string, Trade> _trades = new Dictionary<string, Trade>();
         static int _tradeSeq = 0;
+        static JsonSerializerOptions _json = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         static void Main(string[] args)
         {
@@ -56,17 +57,25 @@ namespace PayServer
             while (true)
             {
                 HttpListenerContext ctx = listener.GetContext();
-                string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                Dictionary<string, object> reply;
-                lock (_trades)
+                try
                 {
-                    reply = Handle(ctx.Request.Url.AbsolutePath, ctx.Request.QueryString["bar_code"], body);
+                    string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                    Dictionary<string, object> reply;
+                    lock (_trades)
+                    {
+                        reply = Handle(ctx.Request.Url.AbsolutePath, ctx.Request.QueryString["bar_code"], body);
+                    }
+                    string json = JsonSerializer.Serialize(reply, _json);
+                    Console.WriteLine(ctx.Request.Url.PathAndQuery + " => " + json);
+                    byte[] bytes = Encoding.UTF8.GetBytes(json);
+                    ctx.Response.ContentType = "application/json;charset=utf-8";
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
                 }
-                Console.WriteLine(ctx.Request.Url.PathAndQuery + " => " + JsonSerializer.Serialize(reply));
-                byte[] bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply));
-                ctx.Response.ContentType = "application/json;charset=utf-8";
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ctx.Request.Url.PathAndQuery + " failed: " + ex.Message);
+                }
             }
         }
 
