@@ -1,8 +1,4 @@
-using System;
-using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using dorredex;
 using Xunit;
 
@@ -42,24 +38,9 @@ namespace dorredex.Tests
         public void HttpReq_ReplyLongerThanItsBuffers_ComesBackWhole()
         {
             string reply = "{\"error\":\"" + new string('支', 3000) + "\"}";
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:18912/");
-            listener.Start();
-            Thread server = new Thread(() =>
+            using (Till.Fake("http://127.0.0.3:18911/", path => reply))
             {
-                HttpListenerContext ctx = listener.GetContext();
-                byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.Close();
-            });
-            server.Start();
-            try
-            {
-                Assert.Equal(reply, MU.HttpReq("http://127.0.0.1:18912/PayServer/PayQuery1", "{}"));
-            }
-            finally
-            {
-                listener.Close();
+                Assert.Equal(reply, MU.HttpReq("http://127.0.0.3:18911/PayServer/PayQuery1", "{}"));
             }
         }
     }

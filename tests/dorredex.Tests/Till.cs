@@ -150,15 +150,23 @@ namespace dorredex.Tests
                 answerer.Start();
                 Application.Run(form);
                 answerer.Dispose();
-                up.Set();
                 ended.Set();
+                up.Set();
             });
             up.WaitOne(30000);
-            for (int i = 0; i < 50 && !ended.WaitOne(0) && !Get(form, () => Form.ActiveForm == form); i++)
-                Thread.Sleep(100);
+            try
+            {
+                Activate(form);
+            }
+            catch (InvalidOperationException)
+            {
+                // the program closed the form while it loaded
+            }
             if (steps != null && !ended.WaitOne(0))
                 steps(form);
             bool done = ended.WaitOne(60000);
+            if (!done)
+                form.BeginInvoke((Action)Application.Exit);
             boxes = shownBoxes;
             Assert.True(done, "the program did not end");
             using (FileStream fs = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -234,8 +242,19 @@ namespace dorredex.Tests
             Press(form, "确认");
         }
 
+        /// <summary>
+        /// Brings the form to the front and waits until it is the active window, as a cashier's
+        /// click on it would.
+        /// </summary>
+        public static void Activate(FrmPayBarCode form)
+        {
+            for (int i = 0; i < 50 && !Get(form, () => { form.Activate(); return Form.ActiveForm == form; }); i++)
+                Thread.Sleep(100);
+        }
+
         public static void Esc(FrmPayBarCode form)
         {
+            Activate(form);
             Xdotool("key Escape");
         }
 
@@ -276,6 +295,54 @@ namespace dorredex.Tests
         public static string NewFlowNo()
         {
             return "T" + DateTime.Now.Ticks;
+        }
+
+        /// <summary>
+        /// A payment code of its own, so that the buyer's phone finds this test's trade.
+        /// </summary>
+        public static string NewPayCode()
+        {
+            return "28" + (DateTime.Now.Ticks % 10000000000000000L).ToString("D16");
+        }
+
+        /// <summary>
+        /// Waits until the program has written Ali1LastQueryOrder.ini, that is, it polls.
+        /// </summary>
+        public static void WaitForPolling()
+        {
+            for (int i = 0; i < 100 && !File.Exists(LastQueryFile); i++)
+                Thread.Sleep(100);
+            Assert.True(File.Exists(LastQueryFile), "the program does not poll");
+        }
+
+        /// <summary>
+        /// A server on prefix that answers every request with reply(path), for replies the
+        /// stand-in never gives.
+        /// </summary>
+        public static IDisposable Fake(string prefix, Func<string, string> reply)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Thread server = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext ctx = listener.GetContext();
+                        byte[] bytes = Encoding.UTF8.GetBytes(reply(ctx.Request.Url.AbsolutePath));
+                        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            });
+            server.IsBackground = true;
+            server.Start();
+            return listener;
         }
     }
 }
