@@ -66,7 +66,8 @@ namespace dorredex.Tests
 
         /// <summary>
         /// Writes a sale of 12.50 to DorreDex.ini, with "Key=Value" lines replacing the defaults
-        /// and a bare "Key" leaving that key out, then runs GInit.InitSystem with args.
+        /// and a bare "Key" leaving that key out, sets the program's statics as a new process has
+        /// them, then runs GInit.InitSystem with args.
         /// </summary>
         public static long StartWith(string[] args, params string[] lines)
         {
@@ -86,6 +87,8 @@ namespace dorredex.Tests
             File.WriteAllText(IniFile, "[DorreDex]\r\n" + string.Concat(ini.Select(kv => kv.Key + "=" + kv.Value + "\r\n")));
             File.Delete(LastQueryFile);
             FrmChild._isCancel = true;
+            FrmPayBarCode._returnMoney = 0;
+            FrmPayBarCode._returnMemo = "";
             GParam.InArgs = args;
             return GInit.InitSystem();
         }
