@@ -1,4 +1,5 @@
 using System.IO;
+using System.Windows.Forms;
 using dorredex;
 using Xunit;
 
@@ -71,12 +72,13 @@ namespace dorredex.Tests
             Till.Start();
             Till.Run(form =>
             {
-                Till.Find(form, "txtBarCode").Invoke((System.Action)(() => Till.Find(form, "txtBarCode").Focus()));
+                Control box = Till.Find(form, "txtBarCode");
+                box.Invoke((System.Action)(() => box.Focus()));
                 Till.Press(form, "2");
                 Till.Press(form, "8");
                 Till.Press(form, "5");
                 Till.Press(form, "←");
-                Assert.Equal("28", Till.Get(form, () => Till.Find(form, "txtBarCode").Text));
+                Assert.Equal("28", Till.Get(form, () => box.Text));
                 Till.Press(form, "←");
                 Till.Press(form, "←");
                 Till.Press(form, "确认");
