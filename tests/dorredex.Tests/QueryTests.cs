@@ -35,7 +35,7 @@ namespace dorredex.Tests
                 Till.WaitForPolling();
                 Till.Buyer("Close", code);
                 Assert.Equal("交易已关闭，支付失败！", Till.Message(form));
-                Till.Esc(form);
+                Till.ClickExit(form);
             });
             Assert.Equal("0", Till.Read("PayFlag"));
         }
@@ -52,7 +52,7 @@ namespace dorredex.Tests
                 {
                     Till.Scan(form, Till.PayCode);
                     Assert.Equal("交易结束，不可退款！", Till.Message(form));
-                    Till.Esc(form);
+                    Till.ClickExit(form);
                 });
             }
         }
@@ -113,7 +113,7 @@ namespace dorredex.Tests
             Till.Start("PayAmt=12.50");
             WriteLastQuery(Till.NewFlowNo(), "999999", "12.50");
             int boxes;
-            Till.Run(form => Till.Esc(form), DialogResult.Yes, out boxes);
+            Till.Run(form => Till.ClickExit(form), DialogResult.Yes, out boxes);
             Assert.Equal(0, boxes);
             Assert.False(File.Exists(Till.LastQueryFile));
         }

@@ -29,7 +29,7 @@ namespace dorredex.Tests
             {
                 Till.Scan(form, code);
                 Assert.Equal(message, Till.Message(form));
-                Till.Esc(form);
+                Till.ClickExit(form);
             });
             Assert.Equal("0", Till.Read("PayFlag"));
         }

@@ -83,7 +83,7 @@ namespace dorredex.Tests
                 Till.Press(form, "←");
                 Till.Press(form, "确认");
                 Assert.Equal("手机条码不能为空！", Till.Message(form));
-                Till.Esc(form);
+                Till.ClickExit(form);
             });
         }
 

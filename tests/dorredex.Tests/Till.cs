@@ -221,11 +221,20 @@ namespace dorredex.Tests
         public static void Press(FrmPayBarCode form, string key)
         {
             Control keyBoard = Find(form, "keyBoard1");
-            System.Drawing.Point p = Get(form, () =>
-            {
-                Control button = keyBoard.Controls.Cast<Control>().First(c => c.Text == key);
-                return button.PointToScreen(new System.Drawing.Point(button.Width / 2, button.Height / 2));
-            });
+            Click(form, Get(form, () => keyBoard.Controls.Cast<Control>().First(c => c.Text == key)));
+        }
+
+        /// <summary>
+        /// Clicks the picture at the keypad's right, the form's way out.
+        /// </summary>
+        public static void ClickExit(FrmPayBarCode form)
+        {
+            Click(form, Find(form, "pictureBox1"));
+        }
+
+        private static void Click(FrmPayBarCode form, Control control)
+        {
+            System.Drawing.Point p = Get(form, () => control.PointToScreen(new System.Drawing.Point(control.Width / 2, control.Height / 2)));
             Xdotool("mousemove " + p.X + " " + p.Y + " click 1");
         }
 
