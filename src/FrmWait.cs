@@ -323,7 +323,8 @@ namespace dorredex {
 			GLog.WLog("点击了退出");
 			if (btnOK.Visible) {
 				_exit = true;
-				FrmPayBarCode.EnvExit();
+				ManualCancel = true;
+				Close();
 				return;
 			}
 			btnOK.Visible = true;

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using dorredex;
 using Xunit;
@@ -38,6 +40,28 @@ namespace dorredex.Tests
                 Till.ClickExit(form);
             });
             Assert.Equal("0", Till.Read("PayFlag"));
+        }
+
+        [Fact]
+        public void Polling_CancelPressedTwice_ClosesTheWaitFormAndEndsWithPayFlag0()
+        {
+            Till.Start("PayAmt=150.00");
+            FrmWait wait = null;
+            Till.Run(form =>
+            {
+                Till.Scan(form, Till.NewPayCode());
+                Till.WaitForPolling();
+                wait = Till.Get(form, () => Application.OpenForms.OfType<FrmWait>().Single());
+                Control cancel = Till.Get(form, () => wait.Controls.Find("btnExit", true)[0]);
+                for (int i = 0; i < 400 && !Till.Get(form, () => cancel.Enabled); i++)
+                    Thread.Sleep(100);
+                Till.Click(form, cancel);
+                Thread.Sleep(6000); // the query in flight ends after its 5 s pause and polls no more
+                Till.Click(form, cancel);
+            });
+            Assert.True(wait.ManualCancel);
+            Assert.Equal("0", Till.Read("PayFlag"));
+            Assert.Equal("0.00", Till.Read("ReturnMoney"));
         }
 
         [Fact]

@@ -232,7 +232,10 @@ namespace dorredex.Tests
             Click(form, Find(form, "pictureBox1"));
         }
 
-        private static void Click(FrmPayBarCode form, Control control)
+        /// <summary>
+        /// Clicks a control of the pay form or of a window it opened with the mouse.
+        /// </summary>
+        public static void Click(FrmPayBarCode form, Control control)
         {
             System.Drawing.Point p = Get(form, () => control.PointToScreen(new System.Drawing.Point(control.Width / 2, control.Height / 2)));
             Xdotool("mousemove " + p.X + " " + p.Y + " click 1");
