@@ -295,8 +295,8 @@ namespace dorredex
             GLog.WLog("构造,this.Text:" + this.Text);
             //默认启动时窗体位于桌面正中心
             StartPosition = FormStartPosition.Manual;
-            this.Left = int.Parse(((decimal)(Screen.PrimaryScreen.WorkingArea.Width - this.Width) / 2).ToString("N0"));
-            this.Top = int.Parse(((decimal)(Screen.PrimaryScreen.WorkingArea.Height - this.Height) / 2).ToString("N0"));
+            this.Left = int.Parse(((decimal)(Screen.PrimaryScreen.WorkingArea.Width - this.Width) / 2).ToString("0"));
+            this.Top = int.Parse(((decimal)(Screen.PrimaryScreen.WorkingArea.Height - this.Height) / 2).ToString("0"));
         }
 
         #region 页面载入设置当前值
@@ -710,8 +710,8 @@ namespace dorredex
             bool tResult = false;
             try
             {
+                using (System.Net.WebClient Client1 = new System.Net.WebClient())
                 {
-                    System.Net.WebClient Client1 = new System.Net.WebClient();
                     Client1.Headers["Content-Type"] = "application/json";
                     Client1.Encoding = Encoding.UTF8;
                     String payinfoJson = JsonConvert.SerializeObject(payinfo);
@@ -733,8 +733,9 @@ namespace dorredex
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e1)
             {
+                GLog.WLog("撤销订单时：" + e1.Message);
                 _msgbox = "网络异常！";
             }
             return tResult;

@@ -291,6 +291,8 @@ namespace dorredex {
 				LabelReturnMsg = "退款失败:" + e1.Message;
 				MU.ShowOK_top(LabelReturnMsg);
 				GLog.WLog(LabelReturnMsg);
+				Close();
+				return;
 			}
 			if (jsonResult != null) {
 				if (jsonResult.is_success == "T") {
@@ -351,6 +353,9 @@ namespace dorredex {
 				retQuery = this.QueryCore();
 			} catch (Exception ex) {
 				GLog.WLog("btnOK_Click:" + MU.GED(ex));
+				lblLoading.Text = "网络异常，未能查询支付交易，可继续按确定查询支付交易";
+				lblLoading.ForeColor = Color.Red;
+				return;
 			}
 			try {
 				jsonResult = JsonConvert.DeserializeObject<ReturnQueryInfo>(retQuery);

@@ -13,7 +13,7 @@ namespace dorredex
     public class  GInit
     { 
         [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(string strSection, string strKey, string strVal, string strFilePath);
+        private static extern int WritePrivateProfileString(string strSection, string strKey, string strVal, string strFilePath);
         [DllImport("kernel32")]
         private static extern int GetPrivateProfileString(string strSection, string strKey, string strDef, StringBuilder retVal, int intSize, string strfilePath);
         

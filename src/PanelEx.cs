@@ -54,6 +54,7 @@ namespace dorredex
             set
             {
                 this._borderType = value;
+                this.Invalidate();
             }
             get
             {
@@ -68,6 +69,7 @@ namespace dorredex
             set
             {
                 this._borderColor = value;
+                this.Invalidate();
             }
             get
             {
@@ -77,7 +79,7 @@ namespace dorredex
 
         protected override void OnPaint(PaintEventArgs pe)
         {
-
+             base.OnPaint(pe);
              Pen p = new Pen(this._borderColor, 1F);
              switch (this._borderType)
             {
@@ -103,13 +105,11 @@ namespace dorredex
                     pe.Graphics.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
                     
                     break;
-                // base.OnPaint is called only when no border is drawn, so Paint event handlers run
-                // only in that case.
                 default:
                     
-                    base.OnPaint(pe);
                     break;
             }
+             p.Dispose();
 
 
         }

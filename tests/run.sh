@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # The test command: installs what is missing, builds the program, the stand-ins and the tests,
 # then runs the tests under a new Xvfb display with a window manager (SendKeys and the keypad
-# need an active window).
+# need an active window). The display is wide enough that the pay form's centring offset passes
+# a thousand pixels.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 need=""
@@ -15,7 +16,7 @@ fi
 make -C stubs
 dotnet build stubs/PayServer
 dotnet build tests/dorredex.Tests
-xvfb-run -a -s "-screen 0 1024x768x24" bash -c '
+xvfb-run -a -s "-screen 0 3200x1200x24" bash -c '
   openbox >/dev/null 2>&1 &
   sleep 1
   MONO_IOMAP=all mono tests/dorredex.Tests/bin/Debug/net48/dorredex.Tests.exe'

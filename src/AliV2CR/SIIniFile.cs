@@ -11,7 +11,7 @@ namespace AliV2CR
 
         [DllImport("kernel32")]
 
-        private static extern long WritePrivateProfileString(string strSection, string strKey, string strVal, string strFilePath);
+        private static extern int WritePrivateProfileString(string strSection, string strKey, string strVal, string strFilePath);
 
         [DllImport("kernel32")]
 

@@ -96,5 +96,38 @@ namespace dorredex.Tests
             Assert.Equal("", Till.Read("ReturnMemo"));
             Assert.Equal("0.00", Till.Read("ReturnMoney"));
         }
+
+        [Fact]
+        public void PayForm_OpensCentredOnAWideScreen()
+        {
+            Till.Start();
+            int[] place = Till.OnUi(() =>
+            {
+                using (FrmPayBarCode form = new FrmPayBarCode(GParam.PayAmt, GParam.FlowNo))
+                {
+                    return new[] { (Screen.PrimaryScreen.WorkingArea.Width - form.Width) / 2, form.Left };
+                }
+            });
+            Assert.InRange(place[1], place[0], place[0] + 1);
+        }
+
+        [Fact]
+        public void BorderedPanel_StillRaisesItsPaintEvent()
+        {
+            Till.Start();
+            Till.Run(form =>
+            {
+                Control panel = Till.Find(form, "plBottom");
+                bool painted = Till.Get(form, () =>
+                {
+                    bool raised = false;
+                    panel.Paint += (s, e) => raised = true;
+                    panel.Refresh();
+                    return raised;
+                });
+                Assert.True(painted);
+                Till.ClickExit(form);
+            });
+        }
     }
 }
